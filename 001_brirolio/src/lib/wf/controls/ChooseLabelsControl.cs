@@ -126,6 +126,21 @@ namespace brirolio.lib.wf.controls
 
         void dropDown_OnButtonClick(object sender, EventArgs e) {
             Control c = ((Control) sender);
+            if (c.Tag.ToString().Equals("Apply")) {
+                if (markObjectByLabel != null) {
+                    String[] on = list.Where(l => l.CheckStatus == CheckState.Checked).Select(l => l.Label).ToArray();
+                    String[] off = list.Where(l => l.CheckStatus == CheckState.Unchecked).Select(l => l.Label).ToArray();
+                    foreach (LabeledObject lo in lobj_list) {
+                        markObjectByLabel(lo.Obj, on, true);
+                        markObjectByLabel(lo.Obj, off, false);
+                    }
+                }
+                dropDown.Close();
+                showCheckedLabels();
+                return;
+            }
+            // Read before CreateHere clears the search box.
+            String newLabel = dropDown.tbSearch.Text;
             if (c.Tag.ToString().Equals("CreateHere")) {
                 if (createLabel != null) { 
                     createLabel(dropDown.tbSearch.Text);
@@ -135,6 +150,9 @@ namespace brirolio.lib.wf.controls
                     SetAllVisible();
                     dropDown.drawList(list);
                 }
+            }
+            if (ButtonClick != null) {
+                ButtonClick(this, c.Tag.ToString().Equals("CreateHere") ? new LabelsEventArgs(c.Tag.ToString(), newLabel) : new LabelsEventArgs(c.Tag.ToString()));
             }
         }
 
