@@ -590,7 +590,7 @@ namespace brirolio.nnSync
         private void AddDirToUpload(dbAction act, string remoteFolderPath, string localFolderPath)
         {
             string[] localFiles = Directory.GetFiles(localFolderPath, "*.*", SearchOption.TopDirectoryOnly)
-                .Where(f => act.IsMatch(f)).ToArray();
+                .Where(f => act.IsMatch(Path.GetFileName(f))).ToArray();
 
             if (localFiles.Length > 0)
             {
