@@ -101,7 +101,7 @@ namespace brirolio.nnSync
 
         public override string ToString()
         {
-            return string.Join(dcs[0].ToString(), Values.Select(v => v.ToString()).ToArray());
+            return string.Join(dcs[0].ToString(), Values.Select(v => Tools.ScreenChars(v.ToString(), dcs)).ToArray());
         }
     }
 }
