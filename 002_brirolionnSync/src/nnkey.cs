@@ -1,0 +1,6 @@
+namespace brirolio.nnSync
+{
+    public class nnkey
+    {
+    }
+}
