@@ -137,9 +137,10 @@ namespace brirolio.nnSync {
     }
 
     private void formTask_FormClosing( object sender, FormClosingEventArgs e ) {
-      // Button closes arrive here with CloseReason.None, so only those are blocked while canClose
-      // is false; closing from the title bar is never blocked.
-      if ( e.CloseReason == CloseReason.None ) {
+      // OK closes arrive here with DialogResult.OK (under Mono before buttonOK_Click runs), so the
+      // fields are checked here too; closing from the title bar or with Cancel is never blocked.
+      if ( DialogResult == DialogResult.OK ) {
+        canClose = CheckFields();
         if ( !canClose ) {
           e.Cancel = true;
           Program.Message( errMessage );
@@ -464,7 +465,7 @@ namespace brirolio.nnSync {
       //
       // runAfterCopyCheckBox
       //
-      runAfterCopyCheckBox.DataBindings.Add( new Binding( "CheckState", dbTaskBindingSource, "RunAfterCopy", true ) );
+      runAfterCopyCheckBox.DataBindings.Add( new Binding( "Checked", dbTaskBindingSource, "RunAfterCopy", true ) );
       runAfterCopyCheckBox.Location = new Point( 3, 0 );
       runAfterCopyCheckBox.Margin = new Padding( 3, 0, 3, 3 );
       runAfterCopyCheckBox.Name = "runAfterCopyCheckBox";
@@ -540,7 +541,7 @@ namespace brirolio.nnSync {
       //
       // runOnIdleCheckBox
       //
-      runOnIdleCheckBox.DataBindings.Add( new Binding( "CheckState", dbTaskBindingSource, "RunOnIdle", true ) );
+      runOnIdleCheckBox.DataBindings.Add( new Binding( "Checked", dbTaskBindingSource, "RunOnIdle", true ) );
       runOnIdleCheckBox.Location = new Point( 198, 93 );
       runOnIdleCheckBox.Name = "runOnIdleCheckBox";
       runOnIdleCheckBox.Size = new Size( 26, 24 );
