@@ -132,6 +132,21 @@ namespace tests
         }
 
         [Test]
+        public void ActionsWithFoldersOfACommonPrefixBothCopy()
+        {
+            OnDevice("a.jpg", "jpeg", DateTime.Now);
+            string docs = Path.Combine(root, "devices", "Phone1", "Phone", "Docs");
+            Directory.CreateDirectory(docs);
+            File.WriteAllText(Path.Combine(docs, "b.pdf"), "pdf");
+
+            Perform("Photos,Copy,Phone/DCIM," + pc + ",,,", "Docs,Copy,Phone/Docs," + pc + ",,,");
+
+            Assert.IsTrue(File.Exists(Path.Combine(pc, "a.jpg")));
+            Assert.IsTrue(File.Exists(Path.Combine(pc, "b.pdf")));
+            Assert.IsFalse(Directory.Exists(Path.Combine(root, "devices", "Phone1", "Phone", "D")));
+        }
+
+        [Test]
         public void MoveRemovesTheDeviceFile()
         {
             string photo = OnDevice("a.jpg", "jpeg", DateTime.Now);

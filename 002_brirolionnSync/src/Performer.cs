@@ -466,6 +466,13 @@ namespace brirolio.nnSync
                 }
             }
 
+            // A prefix that ends inside a folder name ("Phone/D" of Phone/DCIM and Phone/Docs) is cut
+            // back to the last whole folder.
+            if (actions.Any(a => a.srcFolder.Length > commonPath.Length && !pathDCs.Contains(a.srcFolder[commonPath.Length])))
+            {
+                commonPath = commonPath.Substring(0, commonPath.LastIndexOfAny(pathDCs) + 1);
+            }
+
             PortableDeviceFolder folder = null;
             if (!string.IsNullOrEmpty(commonPath))
             {
