@@ -53,11 +53,11 @@ namespace tests
         public void MacroParserExpandsFileTimeParameterAndEnvironment()
         {
             MacroParser mp = new MacroParser();
-            mp.RegisterParameter("LastWriteTime", new DateTime(2024, 3, 5, 14, 7, 0));
+            mp.RegisterParameter("LastWriteTime", new DateTime(2024, 3, 5, 14, 7, 0, 700));
             mp.RegisterParameter("dev", "phone");
             Environment.SetEnvironmentVariable("BRIROLIO_TEST", "env");
             // No CreationTime parameter: the c* macro expands to "".
-            Assert.AreEqual("2024-03-05 14/phone/env/{nothing}/", mp.ExpandMacros("{fYMD} {fhh}/{ dev }/{BRIROLIO_TEST}/{nothing}/{cY}"));
+            Assert.AreEqual("2024-03-05 14.7/phone/env/{nothing}/", mp.ExpandMacros("{fYMD} {fhh}.{fms}/{ dev }/{BRIROLIO_TEST}/{nothing}/{cY}"));
         }
 
         [Test]

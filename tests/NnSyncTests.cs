@@ -164,12 +164,16 @@ namespace tests
             File.WriteAllText(Path.Combine(pc, "new.jpg"), "local");
             Directory.CreateDirectory(Path.Combine(pc, "loc"));
             File.WriteAllText(Path.Combine(pc, "loc", "x.jpg"), "local x");
+            OnDevice("old.jpg", "newer on device", DateTime.Now);
+            File.WriteAllText(Path.Combine(pc, "old.jpg"), "older on computer");
+            File.SetLastWriteTime(Path.Combine(pc, "old.jpg"), new DateTime(2020, 1, 1));
 
             Perform("Sync,Sync,Phone/DCIM," + pc + ",,,*.jpg");
 
             Assert.AreEqual("device", File.ReadAllText(Path.Combine(pc, "sub", "c.jpg")));
             Assert.AreEqual("local", File.ReadAllText(Path.Combine(dcim, "new.jpg")));
             Assert.AreEqual("local x", File.ReadAllText(Path.Combine(dcim, "loc", "x.jpg")));
+            Assert.AreEqual("newer on device", File.ReadAllText(Path.Combine(pc, "old.jpg")));
         }
 
         [Test]

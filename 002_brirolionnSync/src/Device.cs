@@ -194,8 +194,8 @@ namespace brirolio.nnSync
         }
 
         /// <summary>
-        /// An existing local file with the target name is left untouched and still reported as
-        /// success.
+        /// An existing local file with the target name is left untouched, unless it is older than the
+        /// device file, and still reported as success.
         /// </summary>
         public bool CopyFile(PortableDeviceFile poFile, string saveToPath, string saveToName = null)
         {
@@ -205,7 +205,7 @@ namespace brirolio.nnSync
                 if (!Directory.Exists(saveToPath))
                     Directory.CreateDirectory(saveToPath);
                 var p = Path.Combine(saveToPath, (saveToName != null ? saveToName : poFile.Name));
-                if (!File.Exists(p))
+                if (!File.Exists(p) || File.GetLastWriteTime(p) < poFile.LastWriteTime)
                     portableDevice.DownloadFile(poFile, saveToPath, saveToName);
             }
             catch (Exception ex)

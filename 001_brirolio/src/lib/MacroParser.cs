@@ -183,7 +183,7 @@ namespace brirolio.lib
             RegisterMacro("hh", () => { return TimeFunc("HH"); });
             RegisterMacro("mm", () => { return TimeFunc("mm"); });
             RegisterMacro("ss", () => { return TimeFunc("ss"); });
-            RegisterMacro("ms", () => { return TimeFunc("f"); });
+            RegisterMacro("ms", () => { return TimeFunc("%f"); });
 
             RegisterMacro("DATE", () => { return TimeFunc("yyyy-MM-dd"); });
             RegisterMacro("YMD", () => { return TimeFunc("yyyy-MM-dd"); });
@@ -259,7 +259,7 @@ namespace brirolio.lib
             RegisterMacro("fhh", () => { return FileTimeFunc("HH"); });
             RegisterMacro("fmm", () => { return FileTimeFunc("mm"); });
             RegisterMacro("fss", () => { return FileTimeFunc("ss"); });
-            RegisterMacro("fms", () => { return FileTimeFunc("f"); });
+            RegisterMacro("fms", () => { return FileTimeFunc("%f"); });
 
             RegisterMacro("fDATE", () => { return FileTimeFunc("yyyy-MM-dd"); });
             RegisterMacro("fYMD", () => { return FileTimeFunc("yyyy-MM-dd"); });
@@ -274,7 +274,7 @@ namespace brirolio.lib
             RegisterMacro("chh", () => { return FileTimeFunc("HH", "CreationTime"); });
             RegisterMacro("cmm", () => { return FileTimeFunc("mm", "CreationTime"); });
             RegisterMacro("css", () => { return FileTimeFunc("ss", "CreationTime"); });
-            RegisterMacro("cms", () => { return FileTimeFunc("f", "CreationTime"); });
+            RegisterMacro("cms", () => { return FileTimeFunc("%f", "CreationTime"); });
 
             RegisterMacro("cDATE", () => { return FileTimeFunc("yyyy-MM-dd", "CreationTime"); });
             RegisterMacro("cYMD", () => { return FileTimeFunc("yyyy-MM-dd", "CreationTime"); });
