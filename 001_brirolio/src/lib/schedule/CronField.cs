@@ -74,8 +74,12 @@ namespace brirolio.lib.schedule
             }
 
             if(range != "*") {
-                if(!range.Contains ('-'))
+                if(!range.Contains ('-')) {
                     beg_num = end_num = parseNum (range);
+                    // A single start with an interval (5/2) runs from that start to the maximum.
+                    if(val.Contains ('/'))
+                        end_num = max_val;
+                }
                 else {
                     string[] str = range.Split('-');
 

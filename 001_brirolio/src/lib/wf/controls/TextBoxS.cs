@@ -19,16 +19,15 @@ namespace brirolio.lib.wf.controls
             {
                 showText = value;
 
-                // The hint is only inserted into an empty box, but the colour turns grey even when
-                // real text is already present.
+                // The hint is only inserted, and the colour turned grey, when the box is empty, so
+                // real text already present keeps its colour.
                 if (base.Text.Length == 0)
                 {
                     base.Text = value;
+                    ForeColor = Color.Gray;
                 }
 
                 tt.SetToolTip(this, value);
-
-                ForeColor = Color.Gray;
             }
         }
 
