@@ -183,11 +183,30 @@ namespace tests
             string kept = OnDevice("b.jpg", "device b", DateTime.Now.AddDays(1));
             File.WriteAllText(Path.Combine(pc, "a.jpg"), "new");
             File.WriteAllText(Path.Combine(pc, "b.jpg"), "local b");
+            string pc2 = Directory.CreateDirectory(Path.Combine(root, "pc2")).FullName;
+            File.WriteAllText(Path.Combine(pc2, "c.jpg"), "local c");
 
-            Perform("Up,Upload,Phone/DCIM," + pc + ",,,");
+            Perform("Up,Upload,Phone/DCIM," + pc + ",,,", "Up2,Upload,Phone/DCIM," + pc2 + ",,,");
 
             Assert.AreEqual("new", File.ReadAllText(photo));
             Assert.AreEqual("device b", File.ReadAllText(kept));
+            Assert.AreEqual("local c", File.ReadAllText(Path.Combine(dcim, "c.jpg")), "a second action on the same device folder");
+        }
+
+        [Test]
+        public void SyncWithoutSourceFolderMirrorsTheWholeDevice()
+        {
+            OnDevice("a.jpg", "device", DateTime.Now);
+            Directory.CreateDirectory(Path.Combine(pc, "Phone", "DCIM"));
+            File.WriteAllText(Path.Combine(pc, "Phone", "DCIM", "n.jpg"), "local");
+            dbAction act = new dbAction("All,Sync,," + pc + ",,,*.jpg");
+            act.srcFolder = null;
+            Program.actions.Add(act.name, act);
+
+            Perform();
+
+            Assert.AreEqual("device", File.ReadAllText(Path.Combine(pc, "Phone", "DCIM", "a.jpg")));
+            Assert.AreEqual("local", File.ReadAllText(Path.Combine(dcim, "n.jpg")));
         }
 
         [Test]
@@ -195,7 +214,7 @@ namespace tests
         {
             OnDevice("a.jpg", "jpeg", DateTime.Now);
             File.WriteAllText(Path.Combine(root, "run.sh"), "echo ran > done.txt\n");
-            dbTask task = new dbTask("After,/bin/sh,run.sh," + root + ",True,False,Photos");
+            dbTask task = new dbTask("After (1)+,/bin/sh,run.sh," + root + ",True,False,Photos");
             Program.tasks.Add(task.Name, task);
             Assert.IsTrue(Program.RegisterTask(task));
 
@@ -207,6 +226,8 @@ namespace tests
                 System.Threading.Thread.Sleep(100);
             }
             Assert.IsTrue(File.Exists(done));
+            Assert.IsTrue(Program.UnregisterTask(task));
+            Assert.IsEmpty(Directory.GetFiles(Path.Combine(root, "ts"), "*", SearchOption.AllDirectories));
         }
 
         [Test]

@@ -116,7 +116,7 @@ namespace brirolio.nnSync
                     {
                         Regex rx = new Regex(@"^[C-Z]:$");
                         if (rx.IsMatch(folder.Name))
-                            number = GetVolumeSerial(folder.Name);
+                            number = GetVolumeSerial(folder.Name + "\\"); // The volume API takes a root with its backslash
                         if (number == 0)
                         {
                             try

@@ -249,7 +249,7 @@ namespace brirolio.nnSync
                     // nothing was queued, and Min caps overshoot at 1000.
                     int val = Math.Min((int)((copySize * 1000) / (needCopySize != 0 ? needCopySize : 1)), 1000);
                     progressForm.SetValueProgress(progressForm.progress, val);
-                    SetEstimatedRest(val, 1000);
+                    SetEstimatedRest(val, 1000, startTime);
 
                     if (Cancel)
                     {
@@ -314,7 +314,7 @@ namespace brirolio.nnSync
 
                         int val = Math.Min((int)((uploadSize * 1000) / (needUploadSize != 0 ? needUploadSize : 1)), 1000);
                         progressForm.SetValueProgress(progressForm.progress, val);
-                        SetEstimatedRest(val, 1000);
+                        SetEstimatedRest(val, 1000, startUploadTime);
 
                         if (Cancel)
                         {
@@ -405,12 +405,13 @@ namespace brirolio.nnSync
         /// <summary>
         /// Записать оставшееся примерное время до окончания операции
         /// </summary>
-        private void SetEstimatedRest(int val, int max)
+        private void SetEstimatedRest(int val, int max, DateTime start)
         {
-            // Total time is extrapolated from elapsed time and the fraction done: 60 s elapsed at
-            // val 250 of 1000 gives 240 s. The value shown is this projected total from startTime,
-            // not the time left. Max(val, 1) keeps a zero progress from dividing by zero.
-            TimeSpan interimTime = TimeSpan.FromSeconds((DateTime.Now - startTime).TotalSeconds * max / Math.Max(val, 1));
+            // Total time is extrapolated from the time since the phase's start and the fraction
+            // done: 60 s elapsed at val 250 of 1000 gives 240 s, so 180 s are left. Max(val, 1)
+            // keeps a zero progress from dividing by zero.
+            TimeSpan elapsed = DateTime.Now - start;
+            TimeSpan interimTime = TimeSpan.FromSeconds(elapsed.TotalSeconds * max / Math.Max(val, 1)) - elapsed;
             // это означает что <interimTime> в формате {hh:}mm:ss,
             // т.е. часы не пишутся если = 0, а минуты и секунды всегда
             StringBuilder sb = new StringBuilder();
@@ -468,7 +469,7 @@ namespace brirolio.nnSync
 
             // A prefix that ends inside a folder name ("Phone/D" of Phone/DCIM and Phone/Docs) is cut
             // back to the last whole folder.
-            if (actions.Any(a => a.srcFolder.Length > commonPath.Length && !pathDCs.Contains(a.srcFolder[commonPath.Length])))
+            if (actions.Any(a => (a.srcFolder ?? "").Length > commonPath.Length && !pathDCs.Contains(a.srcFolder[commonPath.Length])))
             {
                 commonPath = commonPath.Substring(0, commonPath.LastIndexOfAny(pathDCs) + 1);
             }
@@ -502,7 +503,7 @@ namespace brirolio.nnSync
                     // srcFolder must be a prefix of the folder path, as GetActions(folder)
                     // guarantees; the rest, trimmed of slashes, is the relative path under the
                     // local folder.
-                    string subPath = f.FullName.Substring(act.srcFolder.Length).Trim(pathDCs);
+                    string subPath = f.FullName.Substring((act.srcFolder ?? "").Length).Trim(pathDCs);
                     string local_folder = Path.Combine(act.folder, subPath);
 
                     string[] local_files = null;
@@ -564,9 +565,16 @@ namespace brirolio.nnSync
 
                         if (toUpload.Count > 0)
                         {
-                            // Add throws if a second action queues files for the same device
-                            // folder, because keys are device folder paths.
-                            uploadDict.Add(f.FullName, new UploadMsg(f.FullName, toUpload.ToArray()));
+                            // Keys are device folder paths: a second action's files for the same
+                            // folder are merged in, as AddDirToUpload does.
+                            if (uploadDict.ContainsKey(f.FullName))
+                            {
+                                uploadDict[f.FullName].localFiles = uploadDict[f.FullName].localFiles.Union(toUpload).ToArray();
+                            }
+                            else
+                            {
+                                uploadDict.Add(f.FullName, new UploadMsg(f.FullName, toUpload.ToArray()));
+                            }
                         }
                     }
 
@@ -677,7 +685,7 @@ namespace brirolio.nnSync
                     // used gives 250.
                     int v = Math.Min((int)((scandedFileSize * 1000) / (allFilesSize != 0 ? allFilesSize : 1)), 1000);
                     progressForm.SetValueProgress(progressForm.progress, v);
-                    if (showProgress) SetEstimatedRest(v, 1000);
+                    if (showProgress) SetEstimatedRest(v, 1000, startTime);
                 }
             }
             else if (pdo is PortableDeviceStorage)
@@ -759,9 +767,9 @@ namespace brirolio.nnSync
             if (act.operation.Equals("Sync", StringComparison.OrdinalIgnoreCase))
             {
                 // для Sync sort & fname не используется - копирование идет без переименования
-                string actPath = act.srcFolder.Trim(pathDCs);
-                // Sync keeps the device folder layout under act.folder. This assumes file.Path
-                // starts with the trimmed srcFolder.
+                string actPath = act.srcFolder ?? "";
+                // Sync keeps the device folder layout under act.folder. file.Path starts with
+                // srcFolder, as GetAction checks.
                 string localPath = file.Path.Substring(actPath.Length).Trim(pathDCs);
                 string file_path = Path.Combine(act.folder, localPath);
 

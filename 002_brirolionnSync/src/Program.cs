@@ -147,8 +147,10 @@ namespace brirolio.nnSync
             {
                 // The event name carries ProgramSuffix so only an instance started from the same
                 // install folder is signalled; copies in other folders use different handles.
-                EventWaitHandle eveUsb = EventWaitHandle.OpenExisting(Application.ProductName + "_" + "WaitUsbEvent" + Program.ProgramSuffix());
-                eveUsb.Set(); // Send Usb event to nnsync.exe
+                using (EventWaitHandle eveUsb = EventWaitHandle.OpenExisting(Application.ProductName + "_" + "WaitUsbEvent" + Program.ProgramSuffix()))
+                {
+                    eveUsb.Set(); // Send Usb event to nnsync.exe
+                }
             }
             catch (WaitHandleCannotBeOpenedException)
             {
@@ -221,11 +223,13 @@ namespace brirolio.nnSync
                                         // device is kept even if an action fails.
                                         if (mainForm == null)
                                         {
-                                            formDevice fd = new formDevice(p.dbDev);
-                                            if (fd.ShowDialog() == DialogResult.OK && p.dbDev.use) // User has checked 'Use this device'?
+                                            using (formDevice fd = new formDevice(p.dbDev))
                                             {
-                                                Program.SaveSettings();
-                                                p.DoActions();
+                                                if (fd.ShowDialog() == DialogResult.OK && p.dbDev.use) // User has checked 'Use this device'?
+                                                {
+                                                    Program.SaveSettings();
+                                                    p.DoActions();
+                                                }
                                             }
                                         }
                                         else
@@ -453,7 +457,7 @@ namespace brirolio.nnSync
         {
             bool ret = true;
             // A TaskService passed in by the caller is never disposed here; one created locally is
-            // disposed only on success, so an exception leaves it undisposed.
+            // disposed at the end, also after an exception.
             bool ownTs = (ts == null);
 
             try
@@ -464,22 +468,25 @@ namespace brirolio.nnSync
                 }
                 TaskFolder folderNnSync = GetNNSyncTaskFolder(ts);
 
-                // The task name goes into the regex unescaped, so characters such as '.' or '+' in
-                // a name change what matches.
-                Microsoft.Win32.TaskScheduler.TaskCollection tc = folderNnSync.GetTasks(new System.Text.RegularExpressions.Regex("^" + taskPrefix + task.Name + "$"));
+                // The task name is escaped, so characters such as '.' or '+' in a name match
+                // themselves.
+                Microsoft.Win32.TaskScheduler.TaskCollection tc = folderNnSync.GetTasks(new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(taskPrefix + task.Name) + "$"));
                 if (tc.Count > 0)
                 {
                     folderNnSync.DeleteTask(tc[0].Name); // Before add this task again, delete if exist
-                }
-                if (ownTs)
-                {
-                    ts.Dispose(); // Release resources
                 }
             }
             catch (Exception x)
             {
                 ret = false;
                 Log.we(x);
+            }
+            finally
+            {
+                if (ownTs && ts != null)
+                {
+                    ts.Dispose(); // Release resources
+                }
             }
 
             return ret;
@@ -529,15 +536,18 @@ namespace brirolio.nnSync
                     tn.Triggers.Add(new IdleTrigger());
                 }
                 folderNnSync.RegisterTaskDefinition(taskPrefix + task.Name, tn);
-                if (ownTs)
-                {
-                    ts.Dispose(); // Release resources
-                }
             }
             catch (Exception x)
             {
                 Log.we(x);
                 ret = false; 
+            }
+            finally
+            {
+                if (ownTs && ts != null)
+                {
+                    ts.Dispose(); // Release resources
+                }
             }
 
             return ret;

@@ -39,6 +39,7 @@ namespace brirolio.nnSync {
     private Panel panel1;
     private FlatButton btnAdd;
     private FlatButton btnDelete;
+    private ContextMenu menuAdd;
 
     public formTask( dbTask task = null) {
       InitializeComponent();
@@ -211,7 +212,11 @@ namespace brirolio.nnSync {
     }
 
     private void btnAdd_Click( object sender, EventArgs e ) {
-      ContextMenu menu = new ContextMenu();
+      // One menu at a time: the previous one is released before a new one is made.
+      if ( menuAdd != null ) {
+        menuAdd.Dispose();
+      }
+      ContextMenu menu = menuAdd = new ContextMenu();
       foreach ( dbAction a in Program.actions.Values ) {
         if ( !listActions.Items.Contains( a.name ) ) {
           menu.MenuItems.Add( a.name, new EventHandler( mi_Click ) );
@@ -242,6 +247,9 @@ namespace brirolio.nnSync {
     protected override void Dispose( bool disposing ) {
       if ( disposing && ( components != null ) ) {
         components.Dispose();
+      }
+      if ( disposing && ( menuAdd != null ) ) {
+        menuAdd.Dispose();
       }
       base.Dispose( disposing );
     }
