@@ -216,15 +216,15 @@ namespace brirolio.nnSync {
       if ( menuAdd != null ) {
         menuAdd.Dispose();
       }
-      ContextMenu menu = menuAdd = new ContextMenu();
+      menuAdd = new ContextMenu();
       foreach ( dbAction a in Program.actions.Values ) {
         if ( !listActions.Items.Contains( a.name ) ) {
-          menu.MenuItems.Add( a.name, new EventHandler( mi_Click ) );
+          menuAdd.MenuItems.Add( a.name, new EventHandler( mi_Click ) );
         }
       }
-      menu.MenuItems.Add( "-" );
-      menu.MenuItems.Add( "... new action", new EventHandler( mi_ClickAdd ) );
-      menu.Show( btnAdd, new Point( 0, btnAdd.Height ) );
+      menuAdd.MenuItems.Add( "-" );
+      menuAdd.MenuItems.Add( "... new action", new EventHandler( mi_ClickAdd ) );
+      menuAdd.Show( btnAdd, new Point( 0, btnAdd.Height ) );
     }
 
     void mi_Click( object sender, EventArgs e ) {
