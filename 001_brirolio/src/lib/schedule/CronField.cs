@@ -13,7 +13,7 @@ namespace brirolio.lib.schedule
         protected long b_values;
 
         protected static long[] bmask;
-        protected static void qinitBMask()
+        protected static void initBMask()
         {
             if (bmask == null)
             {
@@ -111,7 +111,7 @@ namespace brirolio.lib.schedule
 
             value = _value;
 
-            qinitBMask();
+            initBMask();
 
             Parse();
         }
