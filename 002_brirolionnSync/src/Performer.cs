@@ -488,7 +488,6 @@ namespace brirolio.nnSync
         /// </summary>
         private void dev_AfterFolderEnumEvent(object sender, PortableDeviceEventArgs e)
         {
-            PortableDevice pd = (PortableDevice)sender;
             PortableDeviceObject pdo = e.obj; 
 
             if (pdo is PortableDeviceFolder)
@@ -632,7 +631,6 @@ namespace brirolio.nnSync
 
         private void dev_OnEnumObject(object sender, PortableDeviceEventArgs e)
         {
-            PortableDevice pd = (PortableDevice)sender;
             PortableDeviceObject pdo = e.obj;
 
             lock(this) if (Cancel)
@@ -887,7 +885,6 @@ namespace brirolio.nnSync
 
         private void dev_OnEnumObjectScan(object sender, PortableDeviceEventArgs e)
         {
-            PortableDevice pd = (PortableDevice)sender;
             PortableDeviceObject pdo = e.obj;
 
             lock(this) if (Cancel)
@@ -904,7 +901,7 @@ namespace brirolio.nnSync
                 bool needUpdate = (scanNum++ % 10 == 0);
                 if (needUpdate)
                 {
-                    progressForm.SetProgressStatus((pdo as PortableDeviceFile).Name);
+                    progressForm.SetProgressStatus(file.Name);
 
                     if (devSize != 0)
                     {
