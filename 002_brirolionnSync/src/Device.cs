@@ -310,13 +310,13 @@ namespace brirolio.nnSync
         {
             uint serNum = 0;
             int maxCompLen = 0;
-            StringBuilder VoLLabel = new StringBuilder(256);
-            int VoLFlags = new int();
-            StringBuilder FilesysName = new StringBuilder(256);
+            StringBuilder volLabel = new StringBuilder(256);
+            int volFlags = 0;
+            StringBuilder filesysName = new StringBuilder(256);
 
             GetVolumeInformation(
-              Path, VoLLabel, VoLLabel.Capacity, out serNum, out maxCompLen,
-              out VoLFlags, FilesysName, FilesysName.Capacity);
+              Path, volLabel, volLabel.Capacity, out serNum, out maxCompLen,
+              out volFlags, filesysName, filesysName.Capacity);
 
             return serNum;
         }
