@@ -566,7 +566,7 @@ namespace brirolio.nnSync
                     {
                         // Except also removes duplicate names from the device's action list, not
                         // just act.name.
-                        dev.actions = dev.actions.ToArray().Except(new String[] { act.name }).ToArray();
+                        dev.actions = dev.actions.Except(new String[] { act.name }).ToArray();
                     }
                 }
             }

@@ -31,8 +31,7 @@ namespace brirolio.nnSync
                 // Splitting on the raw separator only works because ToString screens commas inside
                 // fields; DescreenChars then restores them. A record with fewer than six fields
                 // throws here and leaves the object partly filled, with the error only logged.
-                string[] ps = src.Split(dcs[0]);
-                string[] ms = ps.Select(s => Tools.DescreenChars(s, dcs)).ToArray();
+                string[] ms = src.Split(dcs[0]).Select(s => Tools.DescreenChars(s, dcs)).ToArray();
                 Name = ms[0];
                 Executable = ms[1];
                 Parameters = ms[2];

@@ -23,15 +23,14 @@ namespace brirolio.lib
                     {
                         // The regex is case-sensitive, unlike the wildcards, and an invalid
                         // pattern throws here.
-                        rx = new Regex(masks.Trim('/'));
+                        rx = new Regex(pattern);
                     }                   
                 }
                 else
                 {
                     // Each comma-separated part becomes its own wildcard, and spaces are not
                     // trimmed, so "*.jpg, *.png" keeps a leading space in the second mask.
-                    var wcsS = masks.Split(',');
-                    wcs = wcsS.Select(s=>new Wildcard(s, RegexOptions.IgnoreCase)).ToArray();
+                    wcs = masks.Split(',').Select(s=>new Wildcard(s, RegexOptions.IgnoreCase)).ToArray();
                 }
             }
         }
