@@ -275,7 +275,7 @@ namespace brirolio.nnSync
                     // Compares the raw PortableDevice serial, while the other methods read it
                     // through a Device wrapper; both must give the same string for matching to
                     // work.
-                    if (deviceToProcess.SerialNumber.ToString().Equals(dbDev.serialNumber))
+                    if (deviceToProcess.SerialNumber.Equals(dbDev.serialNumber))
                     {
                         connected = true;
                         break;
