@@ -201,10 +201,9 @@ namespace brirolio.lib.wf.controls
             }
 
             // The query is lazy, so it reflects the Visible flags at enumeration, not at return.
-            var i = from ll in list
-                     where (ll.Visible) == true
-                     select ll;
-            return i;
+            return from ll in list
+                   where ll.Visible
+                   select ll;
         }
         #endregion
     }
